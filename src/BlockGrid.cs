@@ -514,17 +514,16 @@ public class BlockGrid : NetworkBehaviour
             SetCoinInterval();
             timeSinceLastCoinSpawn = Time.time;
             
-            // Random.Range with integers leaves out the upper bound, so x runs from 1 to width-3
-            // and the rightmost inner column never gets a coin.
-            int randomX = UnityEngine.Random.Range(1, this.gridDimensions.x-2);
+            // Random.Range with integers leaves out the upper bound, so x runs over the inner
+            // columns, 1 to width-2.
+            int randomX = UnityEngine.Random.Range(1, this.gridDimensions.x-1);
             
             for (int i = 0; i < this.gridDimensions.y; i++)
             {
                 if (IsEmptyBlock(this.myBlockMatrix[randomX,i].id))
                 {
-                    // The coin is placed one row above the first free cell found from the bottom.
-                    // If that cell is the top border row, the border is overwritten.
-                    this.AddBlockSingle(new int2(randomX, i+1), blockTileSelector.GetCoinBlock(), true);
+                    // The coin goes into the first free cell found from the bottom.
+                    this.AddBlockSingle(new int2(randomX, i), blockTileSelector.GetCoinBlock(), true);
                     return;
                 } 
             }
@@ -536,6 +535,7 @@ public class BlockGrid : NetworkBehaviour
     private float timeSinceLastCoinSpawn = 0f;
     private void ReassignBlockMatrixValues(block[,] blocks)
     {
+        if (blocks == null) return;
         int rowLength = blocks.GetLength(0);
         int colLength = blocks.GetLength(1);
         
@@ -639,9 +639,9 @@ public class BlockGrid : NetworkBehaviour
     public void CreateNewBlock(int playerActiveBlockGroupID)
     {
         
-        // While the last group still sits within three rows of the spawn row, spawning is put off
-        // for up to five drop ticks; a sixth wait counts as a filled grid.
-        if (GetBlock(playerActiveBlockGroupID).y >= startPos.y - 3 && spawnAttempts <= 4)
+        // While a group sent down the fast lane still sits within three rows of the spawn row,
+        // spawning is put off for up to five drop ticks; a sixth wait counts as a filled grid.
+        if (fastLaners.Exists(group => GetBlock(group).y >= startPos.y - 3) && spawnAttempts <= 4)
         {
             spawnAttempts++;
             return;
@@ -681,10 +681,8 @@ public class BlockGrid : NetworkBehaviour
                 // onto the filled cells and leaves the empty ones at 0.
                 fill3x3block[x,y].id *=  playerActiveBlockGroupID;
                 
-                // randomTiles holds blockSize*blockSize entries, but x + y only reaches
-                // 2*(blockSize-1); with blockSize 3 only indices 0 to 4 of 0 to 8 are read, and
-                // cells on the same anti-diagonal share a tile.
-                fill3x3block[x,y].blockType = randomTiles[x + y];
+                // randomTiles holds blockSize*blockSize entries, one for each cell.
+                fill3x3block[x,y].blockType = randomTiles[x * blockSize + y];
                 
                 fill3x3block[x,y].blockColor = blockColor;
             }
@@ -785,9 +783,9 @@ public class BlockGrid : NetworkBehaviour
     #region BlockManipulate-Utils
 
     /// <summary>
-    /// Scans columns from left to right and each column from the top down, and returns the topmost
-    /// cell of the leftmost column that holds the id. Returns (-1,-1) when the id is absent;
-    /// callers test x against -1.
+    /// Scans columns from left to right and each column from the top down, and returns the corner of
+    /// the group's box: the leftmost column and the topmost row that hold the id anywhere in the
+    /// group. Returns (-1,-1) when the id is absent; callers test x against -1.
     /// </summary>
     public int2 GetBlock(int id)
     {
@@ -802,18 +800,11 @@ public class BlockGrid : NetworkBehaviour
             {
                 if (myBlockMatrix[j,i].id == id)
                 {
-                    foundPosX = j;
-                    foundPosY = i;
+                    if (IsBorderBlock(foundPosX)) foundPosX = j;
+                    if (i > foundPosY) foundPosY = i;
                     break; // break out of inner loop
                 }
             }
-            
-            // Once foundPosX is set, the outer loop stops at the first column that held a match.
-            if (!IsBorderBlock(foundPosX))
-            {
-                break; // break out of outer loop
-            }
-            
         }
         return new int2(foundPosX, foundPosY);
         
@@ -853,7 +844,7 @@ public class BlockGrid : NetworkBehaviour
     private void AdjustBlockSize(int2 blockPos, ref int2 blockSize, int borderSize)
     {
         // Ensure block boxSelection doesn't exceed grid boundaries
-        int yOvershoot = blockPos.y - blockSize.y - borderSize + 3;
+        int yOvershoot = blockPos.y - blockSize.y + borderSize + 1;
         if(yOvershoot < 0) blockSize.y += yOvershoot;
         // For example, with grid width 7, anchor x 5, size 5 and border 1, the overshoot is
         // -5-5+7+1 = -2, so the width becomes 3.
@@ -911,8 +902,8 @@ public class BlockGrid : NetworkBehaviour
                     int x = blockPos.x + i; 
                     int y = blockPos.y - j;
                     
-                    // Prevent overlap above grid dimensions
-                    if (y >= gridDimensions.y || x < 0 || x >= gridDimensions.x)
+                    // A piece cell never enters the outer ring, wall openings included
+                    if (y >= gridDimensions.y - 1 || y < 1 || x < 1 || x >= gridDimensions.x - 1)
                     {
                         return false; 
                     }
@@ -1075,11 +1066,10 @@ public class BlockGrid : NetworkBehaviour
     // Method to move down blocks above the cleared line
     private void MoveDownLines(int row)
     {
-        // The outer index runs over x but starts at the cleared row, so columns left of that row
-        // number are not shifted.
-        for (int i = row; i < gridDimensions.x-1; i++)
+        // Every inner column, and only the rows above the cleared one.
+        for (int i = 1; i < gridDimensions.x-1; i++)
         {
-            for (int j = 1; j < gridDimensions.y - 1; j++)
+            for (int j = row + 1; j < gridDimensions.y - 1; j++)
             {
                 if (!IsEmptyBlock(myBlockMatrix[i,j].id) && !IsActiveBlock(myBlockMatrix[i,j].id) 
                                                          && !IsBorderBlock(myBlockMatrix[i,j].id)

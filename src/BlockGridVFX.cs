@@ -72,12 +72,12 @@ public class BlockGridVFX : MonoBehaviour
             givenIndex.transform.position = worldSpace;
         }
         givenIndex.Play();
-        StartCoroutine(DeactivateAfterDuration(givenIndex));
+        StartCoroutine(DeactivateAfterDuration(givenIndex, visualEffectItem.vfxDuration));
     }
-    private IEnumerator DeactivateAfterDuration(ParticleSystem vfxInstance)
+    private IEnumerator DeactivateAfterDuration(ParticleSystem vfxInstance, float vfxDuration)
     {
-        // Every effect waits for the first entry's duration, whatever its own vfxDuration is.
-        yield return new WaitForSeconds(visualEffects[0].vfxDuration);
+        // Each effect waits for its own vfxDuration.
+        yield return new WaitForSeconds(vfxDuration);
         vfxInstance.gameObject.SetActive(false);
     }
     private ParticleSystem GetInactiveVFXInstance(int id)

@@ -38,7 +38,7 @@ public static class BlockMatrixOperations
 					myMatrix[maxX - 1, column].id = 0;
 				}
 				break;
-			case Direction.Right:
+			case Direction.Down:
 				for (int row = 0; row < maxX; row++)
 				{
 					// Walks backward so each cell is moved before it gets overwritten.
@@ -59,7 +59,7 @@ public static class BlockMatrixOperations
 					myMatrix[row, maxY - 1].id = 0;
 				}
 				break;
-			case Direction.Down:
+			case Direction.Right:
 				for (int column = 0; column < maxY; column++)
 				{
 					for (int i = maxX - 2; i >= 0; i--)

@@ -111,12 +111,13 @@ public class SlotControl : MonoBehaviour
 
         var currentPos = initialPos - targetDistance;
 
-        // This loop never yields, so any movement happens within one frame before the snap below.
-        while (transform.position.y < currentPos)
+        // The reel moves down a step a frame until it reaches the winner's position, then snaps there.
+        while (slot.transform.position.y > currentPos)
         {
             var incrementAmount = incrementSpeed * Time.deltaTime;
             var nextPos = slot.transform.position.y - incrementAmount;
             slot.transform.position = new Vector3(slot.transform.position.x, nextPos, slot.transform.position.z);
+            yield return null;
         }
 
         slot.transform.position = new Vector3(slot.transform.position.x, initialPos - targetDistance, slot.transform.position.z);

@@ -1,0 +1,10 @@
+public enum Direction
+{
+	Left,
+	Right,
+	Up,
+	Down,
+	North = Up,
+	South = Down,
+	West = Left
+}
