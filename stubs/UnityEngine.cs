@@ -113,9 +113,7 @@ namespace UnityEngine
 		}
 	}
 
-	public class Behaviour : Component { }
-
-	public class MonoBehaviour : Behaviour
+	public class MonoBehaviour : Component
 	{
 		public void StartCoroutine(IEnumerator routine) => SceneLoop.StartCoroutine(this, routine);
 	}
@@ -172,7 +170,7 @@ namespace UnityEngine
 	{
 		private static System.Random generator = new System.Random();
 		public static void InitState(int seed) => generator = new System.Random(seed);
-		// The integer form leaves out max; the float form may return either bound.
+		// The integer form leaves out max.
 		public static int Range(int min, int max) => max <= min ? min : generator.Next(min, max);
 		public static float Range(float min, float max) => min + (float)generator.NextDouble() * (max - min);
 	}
