@@ -31,8 +31,7 @@ public class GridTests
 	[Fact]
 	public void APieceFallsARowEachDropTickAndRestsOnTheFloor()
 	{
-		var grid = new ExampleScene { Shapes = new[] { ExampleScene.O } }.Build().Grid;
-		StepUntil(() => grid.Cells(2).Count > 0);
+		var grid = FirstPiece(ExampleScene.O);
 		var columns = grid.Cells(2).Select(c => c.x).Distinct().ToArray();
 		for (int top = grid.Top(2); top > 2; top--)
 		{

@@ -27,7 +27,16 @@ static class Helpers
 	public static string Shape(this BlockGrid grid, int id)
 	{
 		var cells = grid.Cells(id);
-		return string.Join(" ", cells.Select(c => (c.x - grid.Left(id), grid.Top(id) - c.y)).OrderBy(c => c));
+		int left = cells.Min(c => c.x), top = cells.Max(c => c.y);
+		return string.Join(" ", cells.Select(c => (c.x - left, top - c.y)).OrderBy(c => c));
+	}
+
+	/// <summary>Builds the example's scene with these shapes and waits for its first piece, id 2.</summary>
+	public static BlockGrid FirstPiece(params BlockGroup[] shapes)
+	{
+		var grid = new ExampleScene { Shapes = shapes }.Build().Grid;
+		StepUntil(() => grid.Cells(2).Count > 0);
+		return grid;
 	}
 
 	public static void StepUntil(Func<bool> condition, float seconds = 10)

@@ -7,13 +7,6 @@ using static Helpers;
 
 public class PieceTests
 {
-	private static BlockGrid FirstPiece(params BlockGroup[] shapes)
-	{
-		var grid = new ExampleScene { Shapes = shapes }.Build().Grid;
-		StepUntil(() => grid.Cells(2).Count > 0);
-		return grid;
-	}
-
 	[Fact]
 	public void APieceMovesAColumnAndIsRefusedByTheWallAnOpeningAndABlock()
 	{
