@@ -630,8 +630,9 @@ public class BlockGrid : NetworkBehaviour
         {
             // Ids come from the same counter that DropFloatingBlocks uses, so new pieces and
             // floating groups never get the same id. The counter starts at 1 so that it never
-            // hands out 0 (empty) or 1 (the raw shape marker).
-            currentBlockIndex += 1;
+            // hands out 0 (empty) or 1 (the raw shape marker), and it skips the death and coin ids,
+            // which IsEmptyBlock counts as empty.
+            do currentBlockIndex += 1; while (IsEmptyBlock(currentBlockIndex));
             queueNewBlock = currentBlockIndex;
         }
     }
@@ -1020,7 +1021,7 @@ public class BlockGrid : NetworkBehaviour
                 {
                     if (groupChain == 0)
                     {
-                        currentBlockIndex += 1;
+                        do currentBlockIndex += 1; while (IsEmptyBlock(currentBlockIndex));
                         
                         Debug.Log(currentBlockIndex);
                         

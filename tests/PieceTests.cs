@@ -137,4 +137,17 @@ public class PieceTests
 			for (int y = 0; y < 3; y++)
 				Assert.Equal(drawn[x * 3 + y], grid.GetBlockType(new int2(grid.startPos.x + x, grid.startPos.y - 1 - y)));
 	}
+
+	[Fact]
+	public void PieceIdsSkipTheDeathAndCoinIdsAndTheNextPieceLandsWhole()
+	{
+		var grid = new ExampleScene { Shapes = new[] { ExampleScene.O } }.Build().Grid;
+		// The round has queued id 2; this counts on to 16, then queues the next piece.
+		for (int i = 0; i < 15; i++) grid.QueueNewBlockServerRpc(0);
+
+		StepUntil(() => grid.Cells(19).Count > 0);
+		SceneLoop.Run(8);
+		Assert.Equal(4, grid.Cells(19).Count);
+		Assert.Equal(1, grid.Bottom(19));
+	}
 }
