@@ -298,7 +298,7 @@ public class BlockGrid : NetworkBehaviour
     private void UpdateBlockGroups()
     {
         // clean up groups that are removed from grid
-        if (fastBlockRemovalQueue.Count > 1 || activeBlockRemovalQueue.Count > 1)
+        if (fastBlockRemovalQueue.Count > 0 || activeBlockRemovalQueue.Count > 0)
         {
             fastBlockRemovalQueue.ForEach(
                 block =>

@@ -134,8 +134,8 @@ public static class BlockMatrixOperations
 	}
 
 	/// <summary>
-	/// Keeps shifting while the segment at index 0 is empty, which pushes the shape's content
-	/// toward that edge.
+	/// Keeps shifting while the segment at the edge it shifts toward is empty, which pushes the
+	/// shape's content against that edge.
 	/// </summary>
 	public static void ShiftRecursive(ref block[,] blockGroup, int2 gridDimensions, int recursionCount, Direction direction)
 	{		
@@ -146,13 +146,13 @@ public static class BlockMatrixOperations
 				if (!IsZeroedGraphSegment(blockGroup, gridDimensions, MatrixSegment.Column)) { return;}
 				break;
 			case Direction.Right:
-				if (!IsZeroedGraphSegment(blockGroup, gridDimensions, MatrixSegment.Row)) { return; }
+				if (!IsZeroedGraphSegment(blockGroup, gridDimensions, MatrixSegment.Column, blockGroup.GetLength(0) - 1)) { return; }
 				break;
 			case Direction.Up:
 				if (!IsZeroedGraphSegment(blockGroup, gridDimensions, MatrixSegment.Row)) { return; }
 				break;
 			case Direction.Down:
-				if (!IsZeroedGraphSegment(blockGroup, gridDimensions, MatrixSegment.Column)) { return; }
+				if (!IsZeroedGraphSegment(blockGroup, gridDimensions, MatrixSegment.Row, blockGroup.GetLength(1) - 1)) { return; }
 				break;
 			default:
 				if (!IsZeroedGraphSegment(blockGroup, gridDimensions, MatrixSegment.Column)) { return; }

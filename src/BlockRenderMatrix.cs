@@ -30,10 +30,12 @@ public class BlockRenderMatrix : MonoBehaviour
         meshColliders = GetComponent<MeshCollider>();
 
         // Submesh 0 holds the border cubes and submesh 1 holds the dynamic blocks.
-        meshRenderer.materials = new Material[2];
-        meshRenderer.materials[0] = meshRenderer.material;
-        meshRenderer.materials[1] = meshRenderer.material;
-        meshRenderer.materials[1].color = Color.red;
+        // The materials getter hands back a copy, so the array is filled first and then assigned.
+        var materials = new Material[2];
+        materials[0] = meshRenderer.material;
+        materials[1] = new Material(meshRenderer.material);
+        materials[1].color = Color.red;
+        meshRenderer.materials = materials;
         meshFilter.mesh = new Mesh();
         meshFilter.mesh.subMeshCount = 2;
     }

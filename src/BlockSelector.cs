@@ -25,7 +25,7 @@ public class BlockSelector : ScriptableObject
 	{
 		// The total is worked out again on each call, so edits to blockGroups count right away.
 		totalProbability = GetTotalProbability();
-		var randomValue = Random.Range(0f, totalProbability);
+		var randomValue = UnityEngine.Random.Range(0f, totalProbability);
 		var accumulatedProbability = 0f;
 		var blocks = new block[3, 3];
 

@@ -77,8 +77,8 @@ public class BlockTileSelector : ScriptableObject
 		for (int i = 0; i < count; i++)
 		{
 			// Draws from the weighted total, where the frequent block counts doubleSlotsMultiplier
-			// times its chance.
-			var randomValue = Random.Range(0f, GetTotalProbability(tileBlocks, frequentBlock));
+			// times its chance, and not at all once it has been chosen.
+			var randomValue = Random.Range(0f, GetTotalProbability(tileBlocks, frequentBlock) - (selectedBlocks.Contains(frequentBlock) ? frequentBlock.blockChance * doubleSlotsMultiplier : 0));
 			var accumulatedProbability = 0f;
 
 			foreach (var block in tileBlocks)

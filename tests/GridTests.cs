@@ -52,8 +52,11 @@ public class GridTests
 		var grid = new ExampleScene { Shapes = new[] { ExampleScene.I } }.Build().Grid;
 		// Rows 5 down to 1, columns 1 to 6. The I piece falls into column 3 and fills row 3.
 		Lay(grid, "##....", ".#.###", "##.###", "#####.", "###.##");
-		StepUntil(() => grid.Cells(2).Count == 3);
+		StepUntil(() => grid.Cells(2).Count == 3 && grid.Bottom(2) == 3);
+		// The row clears on the first drop tick on which the piece cannot fall.
+		float landed = Time.time;
 		StepUntil(() => grid.Cells(2).Count == 2);
+		Assert.InRange(Time.time - landed, 1f, 1.1f);
 
 		Assert.Equal(new[] { "......", "###...", ".#####", "#####.", "###.##" }, Rows(grid));
 		Assert.Equal(Enumerable.Range(1, 6).Select(x => new int2(x, 3)).ToHashSet(), Effects(BlockGridVFX.VisualEffectType.BlockClear).Keys.ToHashSet());

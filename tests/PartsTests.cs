@@ -111,6 +111,9 @@ public class PartsTests
 
 		var prizes = Enumerable.Range(0, 50).Select(_ => tiles.GetRandomPrizeBlockType()).ToHashSet();
 		Assert.Equal(tiles.GetPrizeBlocks().Select(block => block.id).ToHashSet(), prizes);
+		// Once the frequent block has been drawn, every later draw is the other block.
+		var (red, blue) = (tiles.GetSetBlocks()[0], tiles.GetSetBlocks()[1]);
+		Assert.All(tiles.GetRandomBlockType(50, new List<TileBlock> { red, blue }, red), id => Assert.Contains(id, new[] { red.id, blue.id }));
 		Assert.Same(bomb.tile, tiles.GetTileType(bomb.id));
 		Assert.Same(tiles.GetDefaultTileBlockBase().tile, tiles.GetTileType(15));
 

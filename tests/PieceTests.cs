@@ -75,6 +75,13 @@ public class PieceTests
 		StepUntil(() => bar.Bottom(2) == 1);
 		bar.RotateBlockServerRpc(2);
 		Assert.Equal(flat, bar.Shape(2));
+
+		// The shift that follows a turn also stops at the right and bottom edges.
+		var section = new block[3, 3];
+		section[1, 1].id = 1;
+		BlockMatrixOperations.ShiftRecursive(ref section, new int2(3, 3), 0, Direction.Right);
+		BlockMatrixOperations.ShiftRecursive(ref section, new int2(3, 3), 0, Direction.Down);
+		Assert.Equal(1, section[2, 2].id);
 	}
 
 	[Fact]
