@@ -43,7 +43,7 @@ public class BackgroundGrid : MonoBehaviour
 
         if (editMaterialProperties)
         {
-            SetMaterialProperties(new Vector2(gridDimensions.x, gridDimensions.y));
+            SetMaterialProperties(gridDimensions);
         }
     }
 

@@ -426,22 +426,21 @@ public class BlockGrid : NetworkBehaviour
     private void ClearHitBoxes()
     {
         List<DeathBlockCol> cleared = new List<DeathBlockCol>();
-        foreach (var pos in hitBoxes)
+        foreach (var hitBox in hitBoxes)
         {
-            DeathBlockCol var = pos;
-            if (Time.time - var.timeTriggered > var.length)
+            if (Time.time - hitBox.timeTriggered > hitBox.length)
             {
                 
                 // The cell is cleared only if it still holds a death tile, so a piece that has
                 // since moved into it is not erased.
-                if (GetBlockType(var.pos) == blockTileSelector.GetDeathBlock())
+                if (GetBlockType(hitBox.pos) == blockTileSelector.GetDeathBlock())
                 {
                     // Clear save data
-                    this.myBlockMatrix[var.pos.x, var.pos.y].blockType = 0;
-                    this.myBlockMatrix[var.pos.x, var.pos.y].id = 0;
+                    this.myBlockMatrix[hitBox.pos.x, hitBox.pos.y].blockType = 0;
+                    this.myBlockMatrix[hitBox.pos.x, hitBox.pos.y].id = 0;
 
                 }
-                cleared.Add(var);
+                cleared.Add(hitBox);
             }
         }
         cleared.ForEach(x =>

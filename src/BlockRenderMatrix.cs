@@ -93,17 +93,14 @@ public class BlockRenderMatrix : MonoBehaviour
 
 	public static void FlipNormals(ref int[] tris)
 	{
-		// The copy points to the same array, so the swap works on it in place.
-		var trisCopy = tris;
-		for(int i = 0; i < trisCopy.Length; i += 3)
+		for(int i = 0; i < tris.Length; i += 3)
 		{
 			// Swapping the first and third index of each triangle flips its winding, which turns
 			// its face the other way.
-			var temp = trisCopy[i];
-			trisCopy[i] = trisCopy[i + 2];
-			trisCopy[i + 2] = temp;
+			var temp = tris[i];
+			tris[i] = tris[i + 2];
+			tris[i + 2] = temp;
 		}
-		tris = trisCopy;
 	}
 	#region SquarePrimitiveGeneration
 	private static void GenerateNewCube(ref Mesh mesh, Vector3 worldSpace)
