@@ -327,7 +327,7 @@ public class BlockGrid : NetworkBehaviour
         return false;
     }
     
-    #region LeafRoping
+    #region FastLane
 
     [ServerRpc]
     public void AddToFastLaneServerRpc(int playerActiveBlockGroupID)

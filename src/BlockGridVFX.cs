@@ -58,21 +58,21 @@ public class BlockGridVFX : MonoBehaviour
     public void SpawnVFX(Vector3 worldSpace, VisualEffectType visualEffectType)
     {
         VisualEffectItem visualEffectItem = GetVfx(visualEffectType);
-		ParticleSystem givenIndex = GetInactiveVFXInstance(visualEffectItem.id);
+		ParticleSystem vfxInstance = GetInactiveVFXInstance(visualEffectItem.id);
         // Moves the effect one unit toward the camera on z so it draws in front of the blocks.
         worldSpace.z -= 1;
-        if (givenIndex == null)
+        if (vfxInstance == null)
         {
-            givenIndex = Instantiate(visualEffectItem.vePrefab, worldSpace, Quaternion.identity);
-            vfxPool[visualEffectItem.id].Add(givenIndex);
+            vfxInstance = Instantiate(visualEffectItem.vePrefab, worldSpace, Quaternion.identity);
+            vfxPool[visualEffectItem.id].Add(vfxInstance);
         }
         else
         {
-            givenIndex.gameObject.SetActive(true);
-            givenIndex.transform.position = worldSpace;
+            vfxInstance.gameObject.SetActive(true);
+            vfxInstance.transform.position = worldSpace;
         }
-        givenIndex.Play();
-        StartCoroutine(DeactivateAfterDuration(givenIndex, visualEffectItem.vfxDuration));
+        vfxInstance.Play();
+        StartCoroutine(DeactivateAfterDuration(vfxInstance, visualEffectItem.vfxDuration));
     }
     private IEnumerator DeactivateAfterDuration(ParticleSystem vfxInstance, float vfxDuration)
     {

@@ -20,7 +20,7 @@ public class BlockRenderMatrix : MonoBehaviour
 	private BlockTileSelector blockTileSelector;
 	private int[] activeBlocks;
 	private int[] gridTriangles = new int[0];
-	private Vector3[] gridVertcies = new Vector3[0];
+	private Vector3[] gridVertices = new Vector3[0];
 
     private void Awake()
 	{
@@ -57,7 +57,7 @@ public class BlockRenderMatrix : MonoBehaviour
 		// The border geometry is kept so each matrix render starts from it and adds blocks after
 		// it.
 		gridTriangles = gridMesh.triangles;
-		gridVertcies = gridMesh.vertices;		
+		gridVertices = gridMesh.vertices;		
 		meshFilter.mesh.SetVertices(gridMesh.vertices);
 		meshFilter.mesh.SetTriangles(gridTriangles, 0);
         meshColliders.sharedMesh = gridMesh;
@@ -65,7 +65,7 @@ public class BlockRenderMatrix : MonoBehaviour
 	public void RenderMyBlockMatrix()
 	{
 		Mesh dynamicMesh = new Mesh();
-		dynamicMesh.vertices = gridVertcies;
+		dynamicMesh.vertices = gridVertices;
         dynamicMesh.triangles = gridTriangles;
 
 		for (int i = 1; i < BlockSystems.gridDimensions.x - 1; i++)

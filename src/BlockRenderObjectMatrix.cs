@@ -57,7 +57,7 @@ public class BlockRenderObjectMatrix : MonoBehaviour
 			poolingQueue[block.blockType + 1].Add(block);
 		}
 	}
-	private void SetTile(int2 gridSpace, Vector3 worldSpaceInt, int blockType, GameObject selectedTile)
+	private void SetTile(int2 gridSpace, Vector3 worldSpace, int blockType, GameObject selectedTile)
 	{
 		var block = blocks[gridSpace.x, gridSpace.y];
 		if (block != null)
@@ -72,13 +72,13 @@ public class BlockRenderObjectMatrix : MonoBehaviour
 		if (poolingQueue[blockType + 1].Count > 0)
 		{
 			blocks[gridSpace.x, gridSpace.y] = poolingQueue[blockType + 1][0];
-			blocks[gridSpace.x, gridSpace.y].blockObject.transform.position = worldSpaceInt;						
+			blocks[gridSpace.x, gridSpace.y].blockObject.transform.position = worldSpace;						
 			blocks[gridSpace.x, gridSpace.y].blockObject.SetActive(true);
 			poolingQueue[blockType + 1].RemoveAt(0); 
 		}
 		else
 		{
-			var blockObject = Instantiate(selectedTile, worldSpaceInt, selectedTile.transform.rotation);
+			var blockObject = Instantiate(selectedTile, worldSpace, selectedTile.transform.rotation);
 			blocks[gridSpace.x, gridSpace.y] = new Block { blockObject = blockObject, blockType = blockType};
 		}
 		blocks[gridSpace.x, gridSpace.y].id = BlockSystems.myBlockMatrix[gridSpace.x, gridSpace.y].id;
