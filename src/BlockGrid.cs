@@ -12,7 +12,7 @@ public class BlockGrid : NetworkBehaviour
     
     [SerializeField] private float fastDropInterval = 0.5f;
     [SerializeField] private float dropInterval = 1f;
-    public Direction gravityDirection = Direction.South;
+    public Direction gravityDirection = Direction.Down;
     
     [SerializeField] public int playerBlockDropZoneHeight = 5;
     [SerializeField] public int escapeHeight;
@@ -867,7 +867,7 @@ public class BlockGrid : NetworkBehaviour
             for(int j = border; j < blockSize.y; j++)
             {
                 // This is a quarter turn of the square box; ModifyRotation then pushes the result
-                // against the north and west edges so the anchor corner stays filled.
+                // against the top and left edges so the anchor corner stays filled.
                 rotatedBlock[i, j] = originalBlock[blockSize.x - 1 - j, i];
             }
         }
@@ -878,8 +878,8 @@ public class BlockGrid : NetworkBehaviour
 
     private block[,] ModifyRotation(ref block[,] rotatedBlock, int2 blockSize)
     {
-        BlockMatrixOperations.ShiftRecursive(ref rotatedBlock, blockSize , 0 , Direction.North);
-        BlockMatrixOperations.ShiftRecursive(ref rotatedBlock, blockSize , 0 , Direction.West);
+        BlockMatrixOperations.ShiftRecursive(ref rotatedBlock, blockSize , 0 , Direction.Up);
+        BlockMatrixOperations.ShiftRecursive(ref rotatedBlock, blockSize , 0 , Direction.Left);
 
         return rotatedBlock;
     }

@@ -3,8 +3,5 @@ public enum Direction
 	Left,
 	Right,
 	Up,
-	Down,
-	North = Up,
-	South = Down,
-	West = Left
+	Down
 }
